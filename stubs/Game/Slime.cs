@@ -94,6 +94,8 @@ public class PlayerPhysics : MonoUpdatable
                 _ground = null;
                 return;
             }
+            // While an ability button is held, the stick aims it instead of walking.
+            if(input.firstAbility || input.secondAbility || input.thirdAbility) return;
             Vec2 tangent = new Vec2(normal.y, -normal.x);
             Vec2 moved = body.position + tangent * (Vec2.Dot(stick, tangent) * Speed * dt);
             Vec2 core = shape.ClosestOnBox(moved);
