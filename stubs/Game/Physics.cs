@@ -192,6 +192,7 @@ public static class Updater
     public static void TickSimulation()
     {
         SimulationTicks++;
+        if(DetPhysics.Get() == null) return;
         foreach(SlimeController slime in Object.FindObjectsOfType<SlimeController>())
         {
             Player player = PlayerHandler.Get().GetPlayer(slime.playerNumber);

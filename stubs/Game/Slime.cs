@@ -110,6 +110,12 @@ public class PlayerPhysics : MonoUpdatable
         _velocity.y -= gravity / gravity_maxFallSpeed * _velocity.y;
         body.position = body.position + _velocity * dt;
         _ground = DetPhysics.Get().Touching(body.position, radius);
-        if(_ground != null) _velocity = Vec2.zero;
+        if(_ground != null && DetPhysics.Get().TryShapeOf(_ground, out RoundedRect landed))
+        {
+            // Landing sets the body on the surface it touched.
+            Vec2 core = landed.ClosestOnBox(body.position);
+            body.position = core + Vec2.NormalizedSafe(body.position - core) * (landed.radius + radius);
+            _velocity = Vec2.zero;
+        }
     }
 }
