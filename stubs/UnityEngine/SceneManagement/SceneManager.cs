@@ -10,7 +10,7 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        public string name { get; internal set; }
+        public string name { get; set; }
     }
 
     public static class SceneManager
