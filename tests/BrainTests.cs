@@ -125,6 +125,13 @@ namespace BoplBotl.Tests
         }
 
         [Fact]
+        public void AirborneNearTheWaterWithNoGoalABotHeadsBackToTheMiddle()
+        {
+            Match(Host.V(60, 30), Host.V(40, -7), "Teleport");
+            Assert.Equal(Player.InputProfile.JoyStickAngleByteFromVector(Host.V(-1, 0)), Next().joystickAngle);
+        }
+
+        [Fact]
         public void ABotPushingWithoutMovingJumpsAfterTwentyTicks()
         {
             Match(Host.V(-8, 2), Host.V(6, 2), "Teleport");
