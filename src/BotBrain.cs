@@ -162,8 +162,9 @@ static class BotBrain
         if (!grounded && !dead && state.AirGoal == null && me.y < SceneBounds.WaterHeight + WaterMargin)
             stick = Horizontal(-me.x);
 
-        // Runs after the water check, which only applies in the air anyway.
-        if (grounded) state.AirGoal = null;
+        // Runs after the water check, which only applies in the air anyway. The tick that jumps
+        // keeps the goal it just set.
+        if (grounded && !jump) state.AirGoal = null;
 
         // Slots 0 to 2 map to the three ability buttons. A value of -1 presses none, which
         // releases any held cast.

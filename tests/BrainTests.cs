@@ -125,6 +125,28 @@ namespace BoplBotl.Tests
         }
 
         [Fact]
+        public void ARouteOverSeveralPlatformsStartsWithItsFirstJump()
+        {
+            Host.AddHuman(1, 0);
+            LobbyBots.AddBots(PlayerHandler.Get().PlayerList(), 1, Host.Colors);
+            GameSessionHandler level = Host.Level();
+            StickyRoundedRectangle step = Host.Platform("Step", 42, 6, 3, 1);
+            StickyRoundedRectangle far = Host.Platform("Far", 60, 6, 5, 1);
+            StickyRoundedRectangle island = Host.Platform("Island", 200, 6, 5, 1);
+            level.spawnPoints = new[] { Host.V(60, 8), Host.V(24, 8) };
+            level.SpawnPlayers();
+            LobbyBots.TryGet(2, out _state);
+            _bot = PlayerHandler.Get().GetPlayer(2);
+            Game.Tick(1);
+            StickyRoundedRectangle right = _state.Physics.getAttachedGround();
+
+            Assert.Same(step, Navigator.FirstJump(right, far, _state.Physics).To);
+            Assert.Null(Navigator.FirstJump(right, island, _state.Physics));
+            while(!Next().jump) Assert.True(_state.Physics.IsGrounded());
+            Assert.Same(step, _state.AirGoal);
+        }
+
+        [Fact]
         public void AirborneNearTheWaterWithNoGoalABotHeadsBackToTheMiddle()
         {
             Match(Host.V(60, 30), Host.V(40, -7), "Teleport");
