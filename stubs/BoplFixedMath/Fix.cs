@@ -3,7 +3,7 @@ using System;
 
 namespace BoplFixedMath
 {
-    public struct Fix : IComparable<Fix>
+    public struct Fix
     {
         private readonly double _value;
         private Fix(double value) { _value = value; }
@@ -31,7 +31,6 @@ namespace BoplFixedMath
         public static bool operator ==(Fix a, Fix b) => a._value == b._value;
         public static bool operator !=(Fix a, Fix b) => a._value != b._value;
 
-        public int CompareTo(Fix other) => _value.CompareTo(other._value);
         public override bool Equals(object obj) => obj is Fix other && other._value == _value;
         public override int GetHashCode() => _value.GetHashCode();
         public override string ToString() => _value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);

@@ -4,10 +4,10 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { Left = 257, Center = 514 }
+    public enum TextAlignmentOptions { Center = 514 }
 
     [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1 }
+    public enum FontStyles { Bold = 1 }
 
     public class TMP_FontAsset : Object
     {

@@ -6,10 +6,10 @@ using StbImageSharp;
 namespace UnityEngine
 {
     public enum TextureFormat { RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum SpriteMeshType { FullRect, Tight }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum FilterMode { Bilinear }
+    public enum TextureWrapMode { Clamp }
+    public enum SpriteMeshType { FullRect }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Texture2D : Object
     {
@@ -29,8 +29,6 @@ namespace UnityEngine
         }
 
         public void SetPixels32(Color32[] colors) { _pixels = (Color32[])colors.Clone(); }
-
-        public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
 
         public void Apply() { }
 
@@ -68,7 +66,7 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return Create(texture, rect, pivot, pixelsPerUnit, 0u, SpriteMeshType.Tight, new Vector4(0f, 0f, 0f, 0f));
+            return Create(texture, rect, pivot, pixelsPerUnit, 0u, SpriteMeshType.FullRect, new Vector4(0f, 0f, 0f, 0f));
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
