@@ -71,6 +71,12 @@ public struct RoundedRect
         return distance <= radius ? point : core + (point - core) / distance * radius;
     }
 
+    // The outward normal of the surface nearest a point outside the box.
+    internal Vec2 NormalAt(Vec2 point) => Vec2.NormalizedSafe(point - ClosestOnBox(point));
+
+    // Where a circle of the given radius rests on the surface nearest a point.
+    internal Vec2 RestingPoint(Vec2 point, Fix circleRadius) => ClosestOnBox(point) + NormalAt(point) * (radius + circleRadius);
+
     internal Fix SignedDistance(Vec2 point) => Vec2.Magnitude(point - ClosestOnBox(point)) - radius;
 
     private static Fix Clamp(Fix value, Fix half) => value > half ? half : value < -half ? -half : value;
@@ -175,7 +181,7 @@ public class StickyRoundedRectangle : MonoUpdatable
     public Vec2 currentNormal(PlayerBody body)
     {
         DetPhysics.Get().TryShapeOf(this, out RoundedRect shape);
-        return Vec2.NormalizedSafe(body.position - shape.ClosestOnBox(body.position));
+        return shape.NormalAt(body.position);
     }
 }
 

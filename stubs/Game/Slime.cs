@@ -84,7 +84,7 @@ public class PlayerPhysics : MonoUpdatable
         Fix dt = GameTime.FixedTimeStep;
         if(_ground != null && DetPhysics.Get().TryShapeOf(_ground, out RoundedRect shape))
         {
-            Vec2 normal = Vec2.NormalizedSafe(body.position - shape.ClosestOnBox(body.position));
+            Vec2 normal = shape.NormalAt(body.position);
             if(input.jump)
             {
                 Fix strength = (normal.y + Fix.One) / jumpNormalScaleFactor;
@@ -97,9 +97,7 @@ public class PlayerPhysics : MonoUpdatable
             // While an ability button is held, the stick aims it instead of walking.
             if(input.firstAbility || input.secondAbility || input.thirdAbility) return;
             Vec2 tangent = new Vec2(normal.y, -normal.x);
-            Vec2 moved = body.position + tangent * (Vec2.Dot(stick, tangent) * Speed * dt);
-            Vec2 core = shape.ClosestOnBox(moved);
-            body.position = core + Vec2.NormalizedSafe(moved - core) * (shape.radius + radius);
+            body.position = shape.RestingPoint(body.position + tangent * (Vec2.Dot(stick, tangent) * Speed * dt), radius);
             return;
         }
         _ground = null;
@@ -113,8 +111,7 @@ public class PlayerPhysics : MonoUpdatable
         if(_ground != null && DetPhysics.Get().TryShapeOf(_ground, out RoundedRect landed))
         {
             // Landing sets the body on the surface it touched.
-            Vec2 core = landed.ClosestOnBox(body.position);
-            body.position = core + Vec2.NormalizedSafe(body.position - core) * (landed.radius + radius);
+            body.position = landed.RestingPoint(body.position, radius);
             _velocity = Vec2.zero;
         }
     }
