@@ -15,13 +15,19 @@ namespace BoplBotl.Tests
         public BrainTests() { Game.Reset(); }
 
         // A human (team 0) and a lobby bot (team 1) carrying the given abilities, spawned on the level.
-        private void Match(Vec2 humanAt, Vec2 botAt, params string[] botAbilities)
+        private void Match(Vec2 humanAt, Vec2 botAt, params string[] botAbilities) =>
+            Spawn(new[] { humanAt, botAt }, null, botAbilities);
+
+        // As Match, with the bot's teammate at a third spawn point and more laid out on the level.
+        private void Spawn(Vec2[] spawnPoints, System.Action addToLevel, params string[] botAbilities)
         {
             _human = Host.AddHuman(1, 0);
             LobbyBots.AddBots(PlayerHandler.Get().PlayerList(), 1, Host.Colors);
+            if(spawnPoints.Length > 2) Host.AddHuman(3, 1);
             _bot = PlayerHandler.Get().GetPlayer(2);
             GameSessionHandler level = Host.Level();
-            level.spawnPoints = new[] { humanAt, botAt };
+            addToLevel?.Invoke();
+            level.spawnPoints = spawnPoints;
             level.SpawnPlayers();
             LobbyBots.TryGet(2, out _state);
             _state.Slime.abilities = botAbilities.Select(n =>
@@ -97,15 +103,7 @@ namespace BoplBotl.Tests
             Assert.True(Next().firstAbility);
 
             Game.Reset();
-            _human = Host.AddHuman(1, 0);
-            LobbyBots.AddBots(PlayerHandler.Get().PlayerList(), 1, Host.Colors);
-            Player teammate = Host.AddHuman(3, 1);
-            GameSessionHandler level = Host.Level();
-            level.spawnPoints = new[] { Host.V(6, 2), Host.V(-6, 2), Host.V(0, 2) };
-            level.SpawnPlayers();
-            _bot = PlayerHandler.Get().GetPlayer(2);
-            LobbyBots.TryGet(2, out _state);
-            _state.Slime.abilities = new() { FixTransform.InstantiateFixed(Host.Ability("Bow"), Vec2.zero).GetComponent<AbilityMonoBehaviour>() };
+            Spawn(new[] { Host.V(6, 2), Host.V(-6, 2), Host.V(0, 2) }, null, "Bow");
             _state.ShotCooldownTicks = 0;
             Assert.False(Next().firstAbility);
             Game.SlimeOf(3).ReSpawn(Host.V(-24, 8));
@@ -127,17 +125,13 @@ namespace BoplBotl.Tests
         [Fact]
         public void ARouteOverSeveralPlatformsStartsWithItsFirstJump()
         {
-            Host.AddHuman(1, 0);
-            LobbyBots.AddBots(PlayerHandler.Get().PlayerList(), 1, Host.Colors);
-            GameSessionHandler level = Host.Level();
-            StickyRoundedRectangle step = Host.Platform("Step", 42, 6, 3, 1);
-            StickyRoundedRectangle far = Host.Platform("Far", 60, 6, 5, 1);
-            StickyRoundedRectangle island = Host.Platform("Island", 200, 6, 5, 1);
-            level.spawnPoints = new[] { Host.V(60, 8), Host.V(24, 8) };
-            level.SpawnPlayers();
-            LobbyBots.TryGet(2, out _state);
-            _bot = PlayerHandler.Get().GetPlayer(2);
-            Game.Tick(1);
+            StickyRoundedRectangle step = null, far = null, island = null;
+            Spawn(new[] { Host.V(60, 8), Host.V(24, 8) }, () =>
+            {
+                step = Host.Platform("Step", 42, 6, 3, 1);
+                far = Host.Platform("Far", 60, 6, 5, 1);
+                island = Host.Platform("Island", 200, 6, 5, 1);
+            }, "Teleport");
             StickyRoundedRectangle right = _state.Physics.getAttachedGround();
 
             Assert.Same(step, Navigator.FirstJump(right, far, _state.Physics).To);

@@ -58,9 +58,11 @@ public struct RoundedRect
     internal Vec2 ClosestOnBox(Vec2 point)
     {
         Vec2 offset = point - box.center;
-        Fix u = Clamp(Vec2.Dot(offset, Vec2.NormalizedSafe(box.right)), Vec2.Magnitude(box.right));
-        Fix v = Clamp(Vec2.Dot(offset, Vec2.NormalizedSafe(box.up)), Vec2.Magnitude(box.up));
-        return box.center + Vec2.NormalizedSafe(box.right) * u + Vec2.NormalizedSafe(box.up) * v;
+        Vec2 rightAxis = Vec2.NormalizedSafe(box.right);
+        Vec2 upAxis = Vec2.NormalizedSafe(box.up);
+        Fix u = Clamp(Vec2.Dot(offset, rightAxis), Vec2.Magnitude(box.right));
+        Fix v = Clamp(Vec2.Dot(offset, upAxis), Vec2.Magnitude(box.up));
+        return box.center + rightAxis * u + upAxis * v;
     }
 
     // The nearest point of the shape: on its surface, or the point itself when it is inside.
@@ -159,18 +161,20 @@ public class DetPhysics : MonoBehaviour
         return false;
     }
 
-    // The first active sticky platform within touching distance of a circle.
-    internal StickyRoundedRectangle Touching(Vec2 center, Fix radius)
+    // The first active sticky platform within touching distance of a circle, with its shape.
+    internal StickyRoundedRectangle Touching(Vec2 center, Fix radius, out RoundedRect shape)
     {
         for(int i = 0; i < roundedRects.Length; i++)
         {
             PhysicsParent pp = roundedRects.physicsParents[i];
-            if(IsActive(pp) && roundedRects.colliders[i].SignedDistance(center) <= radius)
+            shape = roundedRects.colliders[i];
+            if(IsActive(pp) && shape.SignedDistance(center) <= radius)
             {
                 StickyRoundedRectangle sticky = pp.fixTrans.GetComponent<StickyRoundedRectangle>();
                 if(sticky != null) return sticky;
             }
         }
+        shape = default;
         return null;
     }
 }

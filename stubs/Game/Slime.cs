@@ -107,8 +107,8 @@ public class PlayerPhysics : MonoUpdatable
         _velocity.y -= gravity;
         _velocity.y -= gravity / gravity_maxFallSpeed * _velocity.y;
         body.position = body.position + _velocity * dt;
-        _ground = DetPhysics.Get().Touching(body.position, radius);
-        if(_ground != null && DetPhysics.Get().TryShapeOf(_ground, out RoundedRect landed))
+        _ground = DetPhysics.Get().Touching(body.position, radius, out RoundedRect landed);
+        if(_ground != null)
         {
             // Landing sets the body on the surface it touched.
             body.position = landed.RestingPoint(body.position, radius);
