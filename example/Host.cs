@@ -1,5 +1,6 @@
 // The host's part, as the loader and the game play it: loading the plug-in onto a game object, the
 // game's managers, ability list and prefabs, and the scenes it lays out (the scene files' part).
+using System.Linq;
 using BoplFixedMath;
 using Steamworks;
 using TMPro;
@@ -119,11 +120,11 @@ namespace BoplBotl.Example
             return handler;
         }
 
-        // The ability picker wakes with the game's ability list.
-        public static AbilityGrid AbilityPicker()
+        // The ability picker wakes with the given ability list, or else the game's own.
+        public static AbilityGrid AbilityPicker(NamedSpriteList list = null)
         {
             GameObject go = Inactive("AbilityGrid", typeof(AbilityGrid));
-            go.GetComponent<AbilityGrid>().abilityIcons = Abilities;
+            go.GetComponent<AbilityGrid>().abilityIcons = list ?? Abilities;
             go.SetActive(true);
             return go.GetComponent<AbilityGrid>();
         }
@@ -232,12 +233,23 @@ namespace BoplBotl.Example
             return rect;
         }
 
-        // The centre of a UI object on the screen, where a click lands on it.
-        public static Vector2 ScreenCentre(Component ui)
+        // A UI object's world corners: bottom-left, top-left, top-right, bottom-right.
+        public static Vector3[] Corners(Component ui)
         {
             var corners = new Vector3[4];
             ((RectTransform)ui.transform).GetWorldCorners(corners);
+            return corners;
+        }
+
+        // The centre of a UI object on the screen, where a click lands on it.
+        public static Vector2 ScreenCentre(Component ui)
+        {
+            Vector3[] corners = Corners(ui);
             return (corners[0] + corners[2]) * 0.5f;
         }
+
+        // The text of the label a button holds.
+        public static string Label(Component button) =>
+            Object.FindObjectsOfType<TextMeshProUGUI>().First(t => t.transform.parent == button.transform).text;
     }
 }

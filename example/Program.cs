@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using BoplBotl.Example;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -19,7 +18,7 @@ Image botButton = UnityEngine.Object.FindObjectsOfType<Image>().Where(i => i.nam
     .OrderBy(i => i.transform.position.x).ElementAt(1);
 EventSystem.current.Click(Host.ScreenCentre(botButton));
 Engine.RunFrame(Frame);
-Console.WriteLine("Bot button under " + select.characterSelectBoxes[1].name + ": " + botButton.GetComponentInChildrenLabel());
+Console.WriteLine("Bot button under " + select.characterSelectBoxes[1].name + ": " + Host.Label(botButton));
 
 // The ability picker wakes, and the human picks Bot-L and the bow.
 Host.AbilityPicker();
@@ -58,9 +57,3 @@ Tick(240);
 
 GameSessionHandler.ActivateWinnerTriangle();
 Console.WriteLine("Winner shown; players left: " + string.Join(", ", PlayerHandler.Get().PlayerList().Select(p => p.Id)));
-
-static class LabelText
-{
-    public static string GetComponentInChildrenLabel(this Component button) =>
-        UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().First(t => t.transform.parent == button.transform).text;
-}

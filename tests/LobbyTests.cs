@@ -1,6 +1,5 @@
 using System.Linq;
 using BoplBotl.Example;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -18,16 +17,6 @@ namespace BoplBotl.Tests
         private static Image[] Buttons() => Object.FindObjectsOfType<Image>()
             .Where(i => i.name == "BoplBotl Bot Button").OrderBy(i => i.transform.position.x).ToArray();
 
-        private static string Label(Component button) =>
-            Object.FindObjectsOfType<TextMeshProUGUI>().First(t => t.transform.parent == button.transform).text;
-
-        private static Vector3[] Corners(Component ui)
-        {
-            var corners = new Vector3[4];
-            ((RectTransform)ui.transform).GetWorldCorners(corners);
-            return corners;
-        }
-
         private static void Start(CharacterSelectHandler select)
         {
             CharacterSelectHandler.startButtonAvailable = true;
@@ -42,7 +31,7 @@ namespace BoplBotl.Tests
             Engine.RunFrame(Frame);
             Image button = Buttons()[1];
             EventSystem.current.Click(Host.ScreenCentre(button));
-            Assert.Equal("BOT: ON", Label(button));
+            Assert.Equal("BOT: ON", Host.Label(button));
             Assert.Equal("accept", AudioManager.Get().played.Last());
 
             Host.AddHuman(1, 0);
@@ -66,8 +55,8 @@ namespace BoplBotl.Tests
         {
             CharacterSelectHandler select = Host.CharacterSelect();
             Engine.RunFrame(Frame);
-            Vector3[] join = Corners(select.characterSelectBoxes[1].joinColor.transform);
-            Vector3[] button = Corners(Buttons()[1]);
+            Vector3[] join = Host.Corners(select.characterSelectBoxes[1].joinColor.transform);
+            Vector3[] button = Host.Corners(Buttons()[1]);
             Assert.Equal(160f, button[3].x - button[0].x, 3);
             Assert.Equal(40f, button[1].y - button[0].y, 3);
             Assert.Equal(join[0].y - 4f, button[1].y, 3);
@@ -75,7 +64,7 @@ namespace BoplBotl.Tests
 
             select.characterSelectBoxes[1].transform.position = new Vector3(720f, 220f, 0f);
             Engine.RunFrame(Frame);
-            Assert.Equal(8f, Corners(Buttons()[1])[0].y, 3);
+            Assert.Equal(8f, Host.Corners(Buttons()[1])[0].y, 3);
 
             foreach(Image old in Buttons()) Object.Destroy(old.gameObject);
             select.characterSelectBoxes[2].joinColor = null;
@@ -105,7 +94,7 @@ namespace BoplBotl.Tests
             Engine.RunFrame(Frame);
             var join = select.characterSelectBoxes[1].joinColor.GetComponent<CharSelectClickToJoin>();
             Assert.Equal(join.baseColor, button.color);
-            Assert.Equal("+ ADD BOT", Label(button));
+            Assert.Equal("+ ADD BOT", Host.Label(button));
             EventSystem.current.MovePointer(centre);
             Engine.RunFrame(0.05f);
             Assert.Equal(Color.Lerp(join.baseColor, join.hoverColor, 0.5f).ToString(), button.color.ToString());

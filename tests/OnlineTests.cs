@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BoplBotl.Example;
 using Steamworks;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -20,8 +19,7 @@ namespace BoplBotl.Tests
 
         private static Image Button() => Object.FindObjectsOfType<Image>().Single(i => i.name == "BoplBotl Online Bots Button");
 
-        private static string Label() =>
-            Object.FindObjectsOfType<TextMeshProUGUI>().First(t => t.transform.parent == Button().transform).text;
+        private static string Label() => Host.Label(Button());
 
         private static CharacterSelectHandler_online Lobby(ulong localUser)
         {
@@ -129,10 +127,8 @@ namespace BoplBotl.Tests
         public void TheButtonSitsUnderFindPlayersAndAHandlerWithoutItGetsNone()
         {
             CharacterSelectHandler_online handler = Lobby(HostId);
-            var find = new Vector3[4];
-            var button = new Vector3[4];
-            handler.findPlayersBorder.rectTransform.GetWorldCorners(find);
-            ((RectTransform)Button().transform).GetWorldCorners(button);
+            Vector3[] find = Host.Corners(handler.findPlayersBorder);
+            Vector3[] button = Host.Corners(Button());
             Assert.Equal(270f, button[3].x - button[0].x, 3);
             Assert.Equal(48f, button[1].y - button[0].y, 3);
             Assert.Equal(find[0].y - 9.6f, button[1].y, 3);

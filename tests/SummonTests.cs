@@ -19,13 +19,7 @@ namespace BoplBotl.Tests
         {
             AccessTools.StaticFieldRefAccess<bool>(typeof(AbilityGrid_Awake_Patch), "_added") = false;
             Host.Abilities.sprites.RemoveAll(s => s.name == "Bot-L");
-            return Game.Log(() =>
-            {
-                var go = new GameObject("AbilityGrid");
-                go.SetActive(false);
-                go.AddComponent<AbilityGrid>().abilityIcons = list ?? Host.Abilities;
-                go.SetActive(true);
-            });
+            return Game.Log(() => Host.AbilityPicker(list));
         }
 
         // A match on the level where the human carries the given abilities.
