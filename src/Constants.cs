@@ -9,8 +9,7 @@ namespace BoplBotl
         public const string ModAuthor = "Bravirel";
         public const string ModName = "BoplBotl";
         /// <summary>
-        /// Also the BepInEx GUID. Plugin passes the same text literally as the Harmony id, so keep
-        /// the two in step.
+        /// Also the BepInEx GUID and the Harmony id.
         /// </summary>
         public const string ModId = "com.Bravirel.BoplBotl";
         /// <summary>

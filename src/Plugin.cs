@@ -15,7 +15,7 @@ namespace BoplBotl
         {
             Log = Logger;
             // Applies every HarmonyPatch class in this assembly.
-            new Harmony("com.Bravirel.BoplBotl").PatchAll();
+            new Harmony(Constants.ModId).PatchAll();
             // These stay subscribed for the whole session and run on every scene load.
             SceneManager.sceneLoaded += BotButton.OnSceneLoaded;
             SceneManager.sceneLoaded += OnlineBotButton.OnSceneLoaded;
