@@ -273,7 +273,7 @@ namespace BoplBotl
                     // is matched ignoring case.
                     string name = abilityMono.gameObject.name.Replace("(Clone)", "").Trim();
                     // The bot never carries the summoning ability itself.
-                    if(name == "Bot-L")
+                    if(name == AbilityGrid_Awake_Patch.AbilityName)
                     {
                         continue;
                     }

@@ -10,7 +10,7 @@ namespace BoplBotl
         public static void Postfix(InstantAbility __instance, PlayerInfo playerInfo)
         {
             // Contains also matches cloned instances, whose names end in "(Clone)".
-            if(!__instance.gameObject.name.Contains("Bot-L"))
+            if(!__instance.gameObject.name.Contains(AbilityGrid_Awake_Patch.AbilityName))
             {
                 return;
             }
