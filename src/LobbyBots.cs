@@ -67,7 +67,7 @@ namespace BoplBotl
                 Plugin.Log.LogError("Couldn't find the Random ability, no bots added");
                 return;
             }
-            NamedSprite hypnotism = list.sprites[random];
+            NamedSprite randomAbility = list.sprites[random];
             // With no settings, each bot carries one ability.
             int numberOfAbilities = Settings.Get() != null ? Settings.Get().NumberOfAbilities : 1;
 
@@ -88,8 +88,8 @@ namespace BoplBotl
                 // At least one ability, even when the setting is zero.
                 for(int a = 0; a < Mathf.Max(1, numberOfAbilities); a++)
                 {
-                    player.Abilities.Add(hypnotism.associatedGameObject);
-                    player.AbilityIcons.Add(hypnotism.sprite);
+                    player.Abilities.Add(randomAbility.associatedGameObject);
+                    player.AbilityIcons.Add(randomAbility.sprite);
                 }
                 players.Add(player);
                 Ids.Add(id);

@@ -125,7 +125,7 @@ namespace BoplBotl
 
             // Maps each reached platform to the first jump out of `from` on its route, not to the
             // jump that reached it.
-            var previous = new Dictionary<StickyRoundedRectangle, Jump>();
+            var firstJump = new Dictionary<StickyRoundedRectangle, Jump>();
             var queue = new Queue<StickyRoundedRectangle>();
             var visited = new HashSet<StickyRoundedRectangle> { from };
             queue.Enqueue(from);
@@ -146,8 +146,8 @@ namespace BoplBotl
                     visited.Add(next);
                     // Direct neighbours store their own jump, and everything further out inherits
                     // its parent's, so the answer is the first hop.
-                    previous[next] = current == from ? jumps[i] : previous[current];
-                    if (next == to) return previous[next];
+                    firstJump[next] = current == from ? jumps[i] : firstJump[current];
+                    if (next == to) return firstJump[next];
                     queue.Enqueue(next);
                 }
             }
