@@ -147,15 +147,15 @@ namespace BoplBotl
             Canvas canvas = GetComponentInParent<Canvas>();
             // The 100 is used only when no canvas is found.
             float referencePixelsPerUnit = canvas != null ? canvas.referencePixelsPerUnit : 100f;
-            float uvHeight = localHeight * CornerOfHeight;
+            float cornerHeight = localHeight * CornerOfHeight;
             // A zero height would divide by zero in the ratio below.
-            if(uvHeight <= 0f)
+            if(cornerHeight <= 0f)
             {
                 return;
             }
             // With 100 reference pixels per unit and a 40-unit-high button, the multiplier is 24 /
             // 20 = 1.2; halving the height doubles it.
-            float ratio = 24f * (referencePixelsPerUnit / 100f) / uvHeight;
+            float ratio = RoundedSprites.Radius * (referencePixelsPerUnit / 100f) / cornerHeight;
             _fill.pixelsPerUnitMultiplier = ratio;
             _border.pixelsPerUnitMultiplier = ratio;
         }
