@@ -47,7 +47,7 @@ namespace BoplBotl
         private const int FirstBotId = 100;
 
         // Bots appear this far above their summoner.
-        private static readonly Vec2 SpawnOffset = new Vec2(Fix.Zero, (Fix)3L);
+        private static readonly Vec2 SpawnOffset = new Vec2(Fix.Zero, (Fix)3);
         /// <summary>
         /// Only summoned bots are kept here; the lobby bots have their own table.
         /// </summary>

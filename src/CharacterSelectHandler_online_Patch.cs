@@ -15,8 +15,8 @@ namespace BoplBotl
         {
             if (GameLobby.isPlayingAReplay) return; // replays get no bots
             PlayerColors colors = pcs;
-            if (colors == null && SelfRef.Invoke() != null) // fall back to the handler's own colors
-                colors = SelfRef.Invoke().playerColors;
+            if (colors == null && SelfRef() != null) // fall back to the handler's own colors
+                colors = SelfRef().playerColors;
             // Outside a valid lobby the count reads 0.
             LobbyBots.AddBots(PlayerHandler.Get().PlayerList(), OnlineBots.Count, colors);
         }
